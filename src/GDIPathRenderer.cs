@@ -339,7 +339,7 @@ namespace Cytavik.Effect
                                     else
                                     {
                                         // 空白はスキップ
-                                        mat.Translate(0, FontSize.Height + lineHeight, MatrixOrder.Append);
+                                        mat.Translate(0, (line == "" ? FontSize.Height : TextSize[i].Height) + lineHeight, MatrixOrder.Append);
                                     }
                                 }
                             }
@@ -420,11 +420,12 @@ namespace Cytavik.Effect
             // フォント作成、大きさは超解像
             LOGFONT LogFont = new LOGFONT();
             // This Font only supplies style, weight and height fields for the LOGFONT. The family
-            // is replaced by m_FontName just below.
+            // is replaced by m_FontName just below, and a Weight that was set replaces the weight.
             using (Font f = new Font(FontFamily.GenericSansSerif, SuperSampling, m_FontStyle))
             {
                 f.ToLogFont(LogFont);
             }
+            if (m_Weight != 0) LogFont.lfWeight = m_Weight;
             LogFont.lfFaceName = m_FontName;	// System.Drawing.Text.PrivateFontCollection経由のフォントが上書きされてしまう
             LogFont.lfCharSet = m_FontCharSet;
             Font = CreateFontIndirect(LogFont);

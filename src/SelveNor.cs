@@ -263,6 +263,8 @@ namespace Cytavik.Effect
 				gb.Dispose();
 				gb = null;
 			}
+			if (CachedBitmap != null) { CachedBitmap.Dispose(); CachedBitmap = null; }
+			if (CachedPath != null) { CachedPath.Dispose(); CachedPath = null; }
 		}
 
 		#endregion
@@ -334,11 +336,11 @@ namespace Cytavik.Effect
 						using (var EdgeBrush = new SolidBrush(LastPropertySet.EdgeColor))
 						using (var EdgePen = new Pen(EdgeBrush, oversample * (LastPropertySet.Weight + LastPropertySet.EdgeWeight)))
 						{
-							// Only Bevel and the Miter case change the join; Rounded and unknown
+							// Only Bevel and the Rounded case change the join; Miter and unknown
 							// values keep the pen default.
 							switch (LastPropertySet.TextFormat.EdgeType)
 							{
-								case (int)EdgeTypes.Miter:
+								case (int)EdgeTypes.Rounded:
 									Pen.LineJoin = LineJoin.Round;
 									EdgePen.LineJoin = LineJoin.Round;
 									break;
@@ -347,7 +349,7 @@ namespace Cytavik.Effect
 									EdgePen.LineJoin = LineJoin.Bevel;
 									break;
 								default:
-								case (int)EdgeTypes.Rounded:
+								case (int)EdgeTypes.Miter:
 									break;
 							}
 							gr2.TranslateTransform((margin) * oversample, (margin) * oversample);
@@ -419,7 +421,7 @@ namespace Cytavik.Effect
 					{
 						switch (LastPropertySet.TextFormat.EdgeType)
 						{
-							case (int)EdgeTypes.Miter:
+							case (int)EdgeTypes.Rounded:
 								Pen.LineJoin = LineJoin.Round;
 								EdgePen.LineJoin = LineJoin.Round;
 								break;
@@ -428,7 +430,7 @@ namespace Cytavik.Effect
 								EdgePen.LineJoin = LineJoin.Bevel;
 								break;
 							default:
-							case (int)EdgeTypes.Rounded:
+							case (int)EdgeTypes.Miter:
 								break;
 						}
 						gr.TranslateTransform(margin + (float)(LastPropertySet.Offset.X - Math.Truncate(LastPropertySet.Offset.X)),
@@ -446,7 +448,7 @@ namespace Cytavik.Effect
 			// Blur runs last so it softens the finished fill, stroke and edge together.
 			if (LastPropertySet.Blur > 0.0f)
 			{
-				CachedBitmap = AlphaBlur((Bitmap)CachedBitmap.Clone(), LastPropertySet.Blur);
+				using (Bitmap Unblurred = CachedBitmap) CachedBitmap = AlphaBlur((Bitmap)Unblurred.Clone(), LastPropertySet.Blur);
 			}
 		}
 		/// <summary>
@@ -464,6 +466,7 @@ namespace Cytavik.Effect
 			if (LastPropertySet.TextFormat.FontName != NewPropertySet.TextFormat.FontName) return 2;
 			if (LastPropertySet.TextFormat.FontSize != NewPropertySet.TextFormat.FontSize) return 2;
 			if (LastPropertySet.TextFormat.FontStyle != NewPropertySet.TextFormat.FontStyle) return 2;
+			if (LastPropertySet.TextFormat.FontCharSet != NewPropertySet.TextFormat.FontCharSet) return 2;
 			if (LastPropertySet.TextFormat.TextAlignment != NewPropertySet.TextFormat.TextAlignment) return 2;
 			if (LastPropertySet.TextFormat.LetterSpacing != NewPropertySet.TextFormat.LetterSpacing) return 2;
 			if (LastPropertySet.TextFormat.LineHeight != NewPropertySet.TextFormat.LineHeight) return 2;

@@ -59,6 +59,15 @@ namespace SelveNor.Tests
             Assert.InRange(spaced.Height - plain.Height, plain.Height * 0.15f, plain.Height * 0.5f);
         }
 
+        [Fact]
+        public void PathRendererAppliesTheWeight()
+        {
+            GDIPathRenderer renderer = Renderer(new TextFormatData { FontSize = 40 });
+            SizeF regular = renderer.GetTextExtent("WWWW");
+            renderer.Weight = 700;
+            Assert.True(renderer.GetTextExtent("WWWW").Width > regular.Width * 1.05f);
+        }
+
         static IEffectProperty[] Properties(Action<TextFormatData> format, params IEffectProperty[] changes)
         {
             IEffectProperty[] properties = new Cytavik.Effect.SelveNor().GetDefaultProperty();
@@ -71,6 +80,29 @@ namespace SelveNor.Tests
             Bitmap frame = new Bitmap(640, 360);
             using (Graphics g = Graphics.FromImage(frame)) g.Clear(Color.White);
             return effect.ProcessingImage(frame, properties);
+        }
+
+        static int InkCount(Bitmap frame)
+        {
+            int count = 0;
+            for (int y = 0; y < frame.Height; y++)
+                for (int x = 0; x < frame.Width; x++)
+                    if (frame.GetPixel(x, y).ToArgb() != Color.White.ToArgb()) count++;
+            return count;
+        }
+
+        [Fact]
+        public void ProcessingImageJoinsTheStrokeByEdgeType()
+        {
+            Cytavik.Effect.SelveNor effect = new Cytavik.Effect.SelveNor();
+            effect.Initialize(null, null);
+            foreach (int overSampling in new[] { 0, 1 })
+            {
+                int[] ink = new[] { EdgeTypes.Miter, EdgeTypes.Rounded, EdgeTypes.Bevel }.Select(edge => InkCount(Render(effect,
+                    Properties(f => { f.FontSize = 30; f.OverSampling = overSampling; f.EdgeType = (int)edge; },
+                        new StringProperty("テキスト", "WWW"), new SingleProperty("太さ", 8, 1000, 0))))).ToArray();
+                Assert.True(ink[0] > ink[1] && ink[1] > ink[2], string.Join(", ", ink));
+            }
         }
 
         /// <summary>
