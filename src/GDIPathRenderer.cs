@@ -276,7 +276,7 @@ namespace Cytavik.Effect
                             else
                             {
                                 // 空白の行はそのままスキップ
-                                TextSize.Add(SizeF.Empty);
+                                TextSize.Add(new SizeF(0, FontSize.Height));
                             }
                         }
                     }
@@ -339,7 +339,7 @@ namespace Cytavik.Effect
                                     else
                                     {
                                         // 空白はスキップ
-                                        mat.Translate(0, (line == "" ? FontSize.Height : TextSize[i].Height) + lineHeight, MatrixOrder.Append);
+                                        mat.Translate(0, TextSize[i].Height + lineHeight, MatrixOrder.Append);
                                     }
                                 }
                             }
