@@ -464,11 +464,11 @@ namespace Cytavik.Effect
             for (int i = 0; i < size; i++)
             {
                 // CloseSubpath is kept separately so it survives the type rewrite below.
-                PathPointType type = ((bytes[i] & 0x1) != 0 ? PathPointType.CloseSubpath : 0);
-                // Bit 0x1 is the close flag, handled above. Masking it off leaves the move, line
-                // or Bezier kind, and each maps to the matching GDI+ point type. A move maps to a
-                // start point (0), with CloseSubpath carried over when the close bit was set.
-                switch (bytes[i] & 0xff & ~1)
+                PathPointType type = ((bytes[i] & PT_CLOSEFIGURE) != 0 ? PathPointType.CloseSubpath : 0);
+                // PT_CLOSEFIGURE is the close flag, handled above. Masking it off leaves the move,
+                // line or Bezier kind, and each maps to the matching GDI+ point type. A move maps to
+                // a start point (0), with CloseSubpath carried over when the close bit was set.
+                switch (bytes[i] & ~PT_CLOSEFIGURE)
                 {
                     case PT_BEZIERTO: bytes[i] = (byte)(type | PathPointType.Bezier3); break;
                     case PT_LINETO: bytes[i] = (byte)(type | PathPointType.Line); break;
