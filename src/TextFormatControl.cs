@@ -22,9 +22,10 @@ namespace Cytavik.Effect
 
         public StringAlignment TextAlignment = StringAlignment.Center;
         /// <summary>
-        /// PositionAlignment defaults to 4 and is passed to and from the TextFormat dialog as is.
+        /// PositionAlignment defaults to MiddleCenter and is passed to and from the TextFormat dialog
+        /// as is.
         /// </summary>
-        public int PositionAlignment = 4;
+        public int PositionAlignment = (int)PositionAlign.MiddleCenter;
 
         public int OverSampling;
         public int LetterSpacing;
@@ -74,7 +75,7 @@ namespace Cytavik.Effect
         {
             get
             {
-                return (TextFormatData)val;
+                return val;
             }
             set
             {
@@ -230,7 +231,7 @@ namespace Cytavik.Effect
                     if (nextKf != null) {
                         // The keyframe's data is cloned before the blend so that writing
                         // LetterSpacing and LineHeight never alters the stored keyframe itself.
-                        TextFormatData p = ((TextFormatData)((TextFormatProperty)kf.Property).TypeSafeValue.Clone());
+                        TextFormatData p = (TextFormatData)((TextFormatProperty)kf.Property).TypeSafeValue.Clone();
                         TextFormatData np = ((TextFormatProperty)nextKf.Property).TypeSafeValue;
                         // Only LetterSpacing and LineHeight are blended between this keyframe and
                         // the next; every other field is taken from the earlier keyframe.
