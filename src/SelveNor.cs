@@ -239,7 +239,7 @@ namespace Cytavik.Effect
 						ColorMatrix cm = new ColorMatrix();
 						// Scales only the alpha channel, mapping the 0-100 opacity setting to
 						// 0.0-1.0, for example 50 gives half opacity.
-						cm.Matrix33 = (LastPropertySet.Alpha / 100.0f);
+						cm.Matrix33 = LastPropertySet.Alpha / 100.0f;
 						ImageAttr.SetColorMatrix(cm);
 						// Only the integer part of the offset moves the bitmap here; the
 						// fractional part is already baked into the bitmap by MakeBitmap.
@@ -316,7 +316,7 @@ namespace Cytavik.Effect
 			{
 				// OverSampling n draws at (n + 1) times size and scales down. For example
 				// OverSampling 1 gives factor 2.
-				float oversample = (float)LastPropertySet.TextFormat.OverSampling + 1;
+				float oversample = LastPropertySet.TextFormat.OverSampling + 1;
 				// Each margin part is rounded up to a whole multiple of the factor so the
 				// downscaled image keeps whole-pixel alignment. Example: factor 2, Weight 3,
 				// EdgeWeight 0, Blur 5 gives ceil(1.5 / 2) * 2 + ceil(5 / 2) * 2 = 2 + 6 = 8.
@@ -352,7 +352,7 @@ namespace Cytavik.Effect
 								case (int)EdgeTypes.Miter:
 									break;
 							}
-							gr2.TranslateTransform((margin) * oversample, (margin) * oversample);
+							gr2.TranslateTransform(margin * oversample, margin * oversample);
 							if (LastPropertySet.Blur > 0.0f)
 							{
 								// With blur enabled the drawing is shifted half a target pixel
